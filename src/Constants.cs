@@ -1,5 +1,4 @@
 using System;
-using DevExpress.Printing;
 using DevExpress.XtraRichEdit;
 using DevExpress.XtraRichEdit.API.Native;
 

@@ -4,7 +4,7 @@ using System.IO;
 using Renci.SshNet;
 using System.Security.Cryptography;
 using System.Reflection;
-using NDesk.Options;
+using Mono.Options;
 using System.Security.Cryptography.X509Certificates;
 using SOCLicenseClassLibrary;
 using System.Linq;
@@ -77,9 +77,9 @@ namespace dalviLio
                 ManageArguments(arguments);
 
                 // Validate if the application is licensed
-                string path = new Uri(Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase) + @"\license.lic").LocalPath;
+                string path = Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath), "license.lic");
                 // The license file is looked for beside the executable. CodeBase is a file URI,
-                // which is why the path went through Uri.LocalPath. The instance built here is
+                // which is why it goes through Uri.LocalPath first. The instance built here is
                 // replaced by the one Load returns.
                 license = new SOCLicenseClassLibrary.License("<license-password>", path);
                 license = license.Load(path);
