@@ -169,7 +169,9 @@ namespace dalviLio
                     }
                 }
 
-                applicationExitCode = 0;
+                // Only a run in which no step set a code ends with 0.
+                if (applicationExitCode == 255)
+                    applicationExitCode = 0;
 
                 EndSFTPSession();
                 return applicationExitCode;
@@ -355,9 +357,9 @@ namespace dalviLio
 
             foreach (var file in sourceFiles)
             {
-                // Entries ending in a backslash are directories added by PopulateFileList and have
+                // Entries ending in a directory separator are directories added by PopulateFileList and have
                 // no content to hash.
-                if (file.Substring(file.Length - 1) != @"\")
+                if (file.Substring(file.Length - 1) != Path.DirectorySeparatorChar.ToString())
                 {
                     // Using SHA512
                     using (SHA512 shaM = SHA512.Create())
@@ -418,8 +420,8 @@ namespace dalviLio
         {
             foreach (var item in filesToCopy)
             {
-                // A trailing backslash marks a directory entry, as built by PopulateFileList.
-                if (item.Substring(item.Length - 1) == @"\")
+                // A trailing directory separator marks a directory entry, as built by PopulateFileList.
+                if (item.Substring(item.Length - 1) == Path.DirectorySeparatorChar.ToString())
                 {
                     // Directories
                     if (pa.usesDestinationSFTP == true)
@@ -458,7 +460,7 @@ namespace dalviLio
                     else
                     {
                         // Files
-                        if (File.Exists(destination))
+                        if (File.Exists(pa.renameSituation ? destination : destination + item.Substring(sourceDirectory.Length)))
                         {
                             // Unlike the other branches this does not throw. The file is recorded
                             // as not copied and the loop goes on.
@@ -488,7 +490,7 @@ namespace dalviLio
             }
 
             // Only after all files been copied then the directory attributes can be set
-            var dirItems = filesToCopy.FindAll(lastChar => lastChar.Substring(lastChar.Length - 1) == @"\");
+            var dirItems = filesToCopy.FindAll(lastChar => lastChar.Substring(lastChar.Length - 1) == Path.DirectorySeparatorChar.ToString());
             foreach (var item in dirItems)
             {
                 SetDirectoryAttributes(item, destination + Path.DirectorySeparatorChar + item.Substring(source.Length));
@@ -511,7 +513,7 @@ namespace dalviLio
             if (pa.usesSourceSFTP == true && pa.usesDestinationSFTP == true)
             {
                 // Source SFTP, Destination SFTP
-                if (sourceFile.Substring(sourceFile.Length - 1) == @"\")
+                if (sourceFile.Substring(sourceFile.Length - 1) == Path.DirectorySeparatorChar.ToString())
                 {
                     // Creating a directory is not supported here
                 }
@@ -524,7 +526,7 @@ namespace dalviLio
             {
                 // Source Local, Destination SFTP
                 int sourceLength = source.Length;
-                if (sourceFile.Substring(sourceFile.Length - 1) == @"\")
+                if (sourceFile.Substring(sourceFile.Length - 1) == Path.DirectorySeparatorChar.ToString())
                 {
                     // Create the directory on the SFTP destination
                     var destPath = destination + Path.DirectorySeparatorChar + Path.GetFileName(sourceFile);
@@ -549,7 +551,7 @@ namespace dalviLio
             {
                 // Source SFTP, Destination Local
                 int sourceLength = source.Length;
-                if (sourceFile.Substring(sourceFile.Length - 1) == @"\")
+                if (sourceFile.Substring(sourceFile.Length - 1) == Path.DirectorySeparatorChar.ToString())
                 {
                     // Creating a directory is not supported here
                 }
@@ -564,7 +566,7 @@ namespace dalviLio
             {
                 // Source Local, Destination Local
                 int sourceLength = source.Length;
-                if (sourceFile.Substring(sourceFile.Length - 1) == @"\")
+                if (sourceFile.Substring(sourceFile.Length - 1) == Path.DirectorySeparatorChar.ToString())
                 {
                     // CreateDirectory also creates missing parent directories and does not fail
                     // when the directory already exists.
@@ -583,7 +585,9 @@ namespace dalviLio
                 // File.Copy carries over a read-only attribute, which would make the following
                 // access control and timestamp changes fail, so attributes are cleared first.
                 File.SetAttributes(destinationFile, FileAttributes.Normal);
-                File.SetAccessControl(destinationFile, File.GetAccessControl(sourceFile));
+                // Access control exists on Windows only.
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    File.SetAccessControl(destinationFile, File.GetAccessControl(sourceFile));
 
                 // Set the file attributes using the original source file as origin.
                 File.SetCreationTimeUtc(destinationFile, File.GetCreationTimeUtc(sourceFile));
@@ -603,7 +607,8 @@ namespace dalviLio
         private static void SetDirectoryAttributes(string sourceDirectory, string destinationDirectory)
         {
             // Both directories must already exist, or these calls throw.
-            Directory.SetAccessControl(destinationDirectory, Directory.GetAccessControl(sourceDirectory));
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                Directory.SetAccessControl(destinationDirectory, Directory.GetAccessControl(sourceDirectory));
 
             // Set the directory attributes using the original source directory as origin.
             Directory.SetCreationTimeUtc(destinationDirectory, Directory.GetCreationTimeUtc(sourceDirectory));
@@ -655,7 +660,7 @@ namespace dalviLio
             // when present.
             osArgsOptions.Add("h|?|help", "Display this help screen", v => pa.bShowHelp = v != null)
                 .Add("s|S|strue|sTrue|subdirs", "Include sub-directories", v => pa.bSubDirs = v != null)
-                .Add("sfalse|sFalse", "Do not include sub-directories", v => pa.b_1_0_SubDirs = v == null)
+                .Add("sfalse|sFalse", "Do not include sub-directories", v => pa.b_1_0_SubDirs = v != null)
                 .Add("source=|src=", "Source file path", v => pa.sSourcePath = v)
                 .Add("destination=|destinationpath=|dest=", "Destination path", v => pa.sDestinationPath = v)
                 .Add("report=", "Report path", v => pa.sReportPath = v)
