@@ -157,15 +157,16 @@ namespace DevExpress.XtraRichEdit
                 }
                 if (draw)
                 {
+                    // The inside borders first, so that the outer ones are drawn over their ends.
                     TableBorders borders = table.Borders;
-                    DrawBorder(g, borders.Top, left, rowTops[0], left + width, rowTops[0]);
-                    DrawBorder(g, borders.Bottom, left, y, left + width, y);
-                    DrawBorder(g, borders.Left, left, rowTops[0], left, y);
-                    DrawBorder(g, borders.Right, left + width, rowTops[0], left + width, y);
                     for (int column = 1; column < columns; column++)
                         DrawBorder(g, borders.InsideVerticalBorder, left + column * cellWidth, rowTops[0], left + column * cellWidth, y);
                     for (int row = 1; row < rows; row++)
                         DrawBorder(g, borders.InsideHorizontalBorder, left, rowTops[row], left + width, rowTops[row]);
+                    DrawBorder(g, borders.Top, left, rowTops[0], left + width, rowTops[0]);
+                    DrawBorder(g, borders.Bottom, left, y, left + width, y);
+                    DrawBorder(g, borders.Left, left, rowTops[0], left, y);
+                    DrawBorder(g, borders.Right, left + width, rowTops[0], left + width, y);
                 }
             }
             return y - top;
