@@ -420,13 +420,15 @@ namespace dalviLio
         {
             foreach (var item in filesToCopy)
             {
+                // The path that the copy writes, or the target itself in a rename.
+                string target = pa.renameSituation ? destination : destination + item.Substring(sourceDirectory.Length);
                 // A trailing directory separator marks a directory entry, as built by PopulateFileList.
                 if (item.Substring(item.Length - 1) == Path.DirectorySeparatorChar.ToString())
                 {
                     // Directories
                     if (pa.usesDestinationSFTP == true)
                     {
-                        if (destinationSFTP.Exists(item.Substring(7, item.Length - 7)))
+                        if (destinationSFTP.Exists(target))
                         {
                             applicationExitCode = 221;
                             appStatus = false;
@@ -450,7 +452,7 @@ namespace dalviLio
                 {
                     if (pa.usesDestinationSFTP == true)
                     {
-                        if (destinationSFTP.Exists(item.Substring(7, item.Length - 7)))
+                        if (destinationSFTP.Exists(target))
                         {
                             applicationExitCode = 220;
                             appStatus = false;
@@ -460,7 +462,7 @@ namespace dalviLio
                     else
                     {
                         // Files
-                        if (File.Exists(pa.renameSituation ? destination : destination + item.Substring(sourceDirectory.Length)))
+                        if (File.Exists(target))
                         {
                             // Unlike the other branches this does not throw. The file is recorded
                             // as not copied and the loop goes on.
@@ -491,9 +493,13 @@ namespace dalviLio
 
             // Only after all files been copied then the directory attributes can be set
             var dirItems = filesToCopy.FindAll(lastChar => lastChar.Substring(lastChar.Length - 1) == Path.DirectorySeparatorChar.ToString());
-            foreach (var item in dirItems)
+            // DalviLio sets no directory attributes over SFTP.
+            if (pa.usesDestinationSFTP == false)
             {
-                SetDirectoryAttributes(item, destination + Path.DirectorySeparatorChar + item.Substring(source.Length));
+                foreach (var item in dirItems)
+                {
+                    SetDirectoryAttributes(item, destination + Path.DirectorySeparatorChar + item.Substring(source.Length));
+                }
             }
 
             resultSummaryList.Add(new ResultListEntry("Total number of files copied: " + filesCopied, 10f));
@@ -529,7 +535,7 @@ namespace dalviLio
                 if (sourceFile.Substring(sourceFile.Length - 1) == Path.DirectorySeparatorChar.ToString())
                 {
                     // Create the directory on the SFTP destination
-                    var destPath = destination + Path.DirectorySeparatorChar + Path.GetFileName(sourceFile);
+                    var destPath = destination + Path.DirectorySeparatorChar + sourceFile.Substring(sourceLength);
                     destinationSFTP.CreateDirectory(destPath);
                     directoriesCopied++;
 
@@ -539,12 +545,13 @@ namespace dalviLio
                 {
                     // Copy a local file to SFTP
                     if (sameFileName == true)
-                        destinationFile = destination + Path.DirectorySeparatorChar + Path.GetFileName(sourceFile);
+                        destinationFile = destination + Path.DirectorySeparatorChar + sourceFile.Substring(sourceLength);
                     else
                         destinationFile = pa.sDestinationPath;
                     var fs = new FileStream(sourceFile, FileMode.Open);
                     destinationSFTP.UploadFile(fs, destinationFile);
                     fs.Close();
+                    filesCopied++;
                 }
             }
             if (pa.usesSourceSFTP == true && pa.usesDestinationSFTP == false)
@@ -668,7 +675,11 @@ namespace dalviLio
                 .Add("XML", "Append a XML document with the results to the report.", v => pa.XML = v != null)
                 .Add("sign=", "Sign the document with the signature key.", v => pa.sign = v)
                 .Add("signPW=", "The password used together with the signature pfx file.", v => pa.signPW = v)
-                .Add("tag=", "Decorates the data with a tag. Enables grouping of data.", v => pa.tag = v);
+                .Add("tag=", "Decorates the data with a tag. Enables grouping of data.", v => pa.tag = v)
+                .Add("destinationSFTPAddress=", "The destination SFTP server, as sftp://HOST. The destination path is then on that server.", v => pa.destinationSFTPAddress = v)
+                .Add("destinationSFTPPort=", "The port of the destination SFTP server, 22 unless given.", v => pa.destinationSFTPPort = int.Parse(v))
+                .Add("destinationSFTPUserName=", "The user name on the destination SFTP server.", v => pa.destinationSFTPUserName = v)
+                .Add("destinationSFTPUserPW=", "The password of that user.", v => pa.destinationSFTPUserPW = v);
 
             // Parse returns the arguments no option claimed. Any leftover switches the whole
             // command line to the positional format.
