@@ -200,20 +200,16 @@ namespace DevExpress.XtraRichEdit.API.Native
         public TextWrappingType TextWrapping { get; set; }
     }
 
-    public class ShapeCollection : List<Shape>
+    public class ShapeCollection
     {
         public Shape InsertTextBox(DocumentPosition position)
         {
-            Shape shape = new Shape();
-            Add(shape);
-            return shape;
+            return new Shape();
         }
 
         public Shape InsertPicture(DocumentPosition position, Image image)
         {
-            Shape shape = new Shape();
-            Add(shape);
-            return shape;
+            return new Shape();
         }
     }
 
@@ -302,8 +298,6 @@ namespace DevExpress.XtraRichEdit.API.Native
 
     public class CharacterStyle
     {
-        private ParagraphStyle linkedStyle;
-
         public string Name { get; set; }
         public Color ForeColor { get; set; }
         public StrikeoutType Strikeout { get; set; }
@@ -313,12 +307,7 @@ namespace DevExpress.XtraRichEdit.API.Native
         /// <summary>The paragraph style takes its font from this style where it has none of its own.</summary>
         public ParagraphStyle LinkedStyle
         {
-            get => linkedStyle;
-            set
-            {
-                linkedStyle = value;
-                value.Linked = this;
-            }
+            set => value.Linked = this;
         }
     }
 
