@@ -548,9 +548,11 @@ namespace dalviLio
                         destinationFile = destination + Path.DirectorySeparatorChar + sourceFile.Substring(sourceLength);
                     else
                         destinationFile = pa.sDestinationPath;
-                    var fs = new FileStream(sourceFile, FileMode.Open);
-                    destinationSFTP.UploadFile(fs, destinationFile);
-                    fs.Close();
+                    using (var fs = new FileStream(sourceFile, FileMode.Open, FileAccess.Read))
+                    {
+                        destinationSFTP.UploadFile(fs, destinationFile);
+                        fs.Close();
+                    }
                     filesCopied++;
                 }
             }

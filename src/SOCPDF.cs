@@ -63,8 +63,8 @@ namespace dalviLio
                 if (pdfExportOptions.Validate().Count() == 0)
                 {
                     #region [Create headers and footers]
-                    // Reached only when Validate reports no problems. Otherwise the method returns
-                    // without writing a file and without raising an error.
+                    // Reached only when Validate reports no problems. Otherwise the method throws
+                    // them, and no file is written.
                     Section s = document.Sections[0];
                     // The document unit is points, so 1.0 cm becomes 1.0 / 2.54 * 72 ≈ 28.35 pt
                     // and 1.5 cm becomes ≈ 42.52 pt.
@@ -221,6 +221,8 @@ namespace dalviLio
                         server.ExportToPdf(fs, pdfExportOptions);
                     }
                 }
+                else
+                    throw new Exception("The report was not written: " + String.Join(" ", pdfExportOptions.Validate()));
             }
         }
 
@@ -524,7 +526,7 @@ namespace dalviLio
             // Append embedded file (in our case the XML report) to register as pdfAF.
             pdfExportOptions.Attachments.Add(new PdfAttachment()
             {
-                Data = Encoding.Default.GetBytes(GenerateXML(PDFFilePathName, resultSummaryList, resultDetailList, resultFileList, Hi).OuterXml),
+                Data = Encoding.UTF8.GetBytes(GenerateXML(PDFFilePathName, resultSummaryList, resultDetailList, resultFileList, Hi).OuterXml),
                 CreationDate = DateTime.Now,
                 Description = "DalviLio report",
                 FileName = "DalviLio report.xml"

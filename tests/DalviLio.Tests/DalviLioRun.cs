@@ -19,6 +19,9 @@ namespace DalviLio.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
+            // In the C locale mono's system code page is ASCII, as a Windows one is ANSI, so text
+            // that must be UTF-8 is not UTF-8 by chance.
+            info.EnvironmentVariables["LANG"] = "C";
             using (Process process = Process.Start(info))
             {
                 var error = process.StandardError.ReadToEndAsync();

@@ -64,7 +64,7 @@ namespace DalviLio.Tests
         [Fact]
         public void XmlAttachmentHoldsTagAndFiles()
         {
-            var run = DalviLioRun.Start("--source=" + pattern, "--dest=" + destination, "--report=" + report, "--XML", "--tag=T");
+            var run = DalviLioRun.Start("--source=" + pattern, "--dest=" + destination, "--report=" + report, "--XML", "--tag=Tür");
 
             Assert.Equal(0, run.Code);
             XmlDocument xml = new XmlDocument();
@@ -74,7 +74,7 @@ namespace DalviLio.Tests
                 EmbeddedFile attachment = files.Single(f => f.Name == "DalviLio report.xml");
                 xml.LoadXml(Encoding.UTF8.GetString(attachment.Bytes.ToArray()));
             }
-            Assert.Equal("T", xml.SelectSingleNode("/body/Header/Tag").InnerText);
+            Assert.Equal("Tür", xml.SelectSingleNode("/body/Header/Tag").InnerText);
             Assert.Equal("OK", xml.SelectSingleNode("/body/Summary/Result_verified_using_SHA512_checksum_algorithm").InnerText);
             var listed = xml.SelectNodes("/body/Files/File").Cast<XmlNode>().ToDictionary(f => f["Name"].InnerText, f => f["SHA512"].InnerText);
             Assert.Equal(2, listed.Count);
