@@ -401,10 +401,11 @@ namespace dalviLio
                         }
 
                         // Update the resultFileList with new information.
+                        // The hash follows its file, as the XML attachment reads the list in pairs.
                         resultFileList.Add(new ResultListEntry(file, 10f));
+                        resultFileList.Add(new ResultListEntry(hashSource, 6f));
                         if (pa.renameSituation)
                             resultFileList.Add(new ResultListEntry(destination, 10f));
-                        resultFileList.Add(new ResultListEntry(hashSource, 6f));
                     }
                 }
             }

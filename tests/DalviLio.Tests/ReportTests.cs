@@ -67,13 +67,7 @@ namespace DalviLio.Tests
             var run = DalviLioRun.Start("--source=" + pattern, "--dest=" + destination, "--report=" + report, "--XML", "--tag=Tür");
 
             Assert.Equal(0, run.Code);
-            XmlDocument xml = new XmlDocument();
-            using (PdfDocument pdf = PdfDocument.Open(report))
-            {
-                Assert.True(pdf.Advanced.TryGetEmbeddedFiles(out var files));
-                EmbeddedFile attachment = files.Single(f => f.Name == "DalviLio report.xml");
-                xml.LoadXml(Encoding.UTF8.GetString(attachment.Bytes.ToArray()));
-            }
+            XmlDocument xml = AttachedXml();
             Assert.Equal("Tür", xml.SelectSingleNode("/body/Header/Tag").InnerText);
             Assert.Equal("OK", xml.SelectSingleNode("/body/Summary/Result_verified_using_SHA512_checksum_algorithm").InnerText);
             var listed = xml.SelectNodes("/body/Files/File").Cast<XmlNode>().ToDictionary(f => f["Name"].InnerText, f => f["SHA512"].InnerText);
@@ -83,6 +77,29 @@ namespace DalviLio.Tests
                 string file = Path.Combine(folder, "src", name);
                 Assert.Equal(Sha512(file), listed[file]);
             }
+        }
+
+        [Fact]
+        public void XmlAttachmentOfARenamePairsTheSourceWithItsHash()
+        {
+            string file = Path.Combine(folder, "src", "a.txt");
+
+            var run = DalviLioRun.Start("--source=" + file, "--dest=" + Path.Combine(destination, "renamed.txt"), "--report=" + report, "--XML");
+
+            Assert.Equal(0, run.Code);
+            Assert.Equal(Sha512(file), AttachedXml().SelectSingleNode("/body/Files/File[Name='" + file + "']/SHA512").InnerText);
+        }
+
+        private XmlDocument AttachedXml()
+        {
+            XmlDocument xml = new XmlDocument();
+            using (PdfDocument pdf = PdfDocument.Open(report))
+            {
+                Assert.True(pdf.Advanced.TryGetEmbeddedFiles(out var files));
+                EmbeddedFile attachment = files.Single(f => f.Name == "DalviLio report.xml");
+                xml.LoadXml(Encoding.UTF8.GetString(attachment.Bytes.ToArray()));
+            }
+            return xml;
         }
 
         [Fact]
