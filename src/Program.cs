@@ -36,7 +36,7 @@ namespace dalviLio
         /// A program status variable initiated to 255 to not mix with existing defined values,
         /// which also exposes lacking program logic if not being changed from this value. 
         /// </summary>
-        public static byte applicationExitCode = 255;
+        public static byte applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_GENERALERRORCODE;
         /// <summary>
         /// A List of strings of summary texts to be added to the top of the complementing report.
         /// </summary>
@@ -170,8 +170,8 @@ namespace dalviLio
                 }
 
                 // Only a run in which no step set a code ends with 0.
-                if (applicationExitCode == 255)
-                    applicationExitCode = 0;
+                if (applicationExitCode == (byte)APPLICATION_EXIT_CODES.APPERROR_GENERALERRORCODE)
+                    applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_NOERROR;
 
                 EndSFTPSession();
                 return applicationExitCode;
@@ -378,7 +378,7 @@ namespace dalviLio
                         if (hashSource != hashDestination)
                         {
                             // Update the resultFileList with new information.
-                            applicationExitCode = 230;
+                            applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_SHA512NOTSAME;
                             // A mismatch marks the run as failed but does not stop the loop, so
                             // every remaining file is still verified.
                             appStatus = false;
@@ -431,7 +431,7 @@ namespace dalviLio
                     {
                         if (destinationSFTP.Exists(target))
                         {
-                            applicationExitCode = 221;
+                            applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_DESTINATIONSUBDIREXISTS;
                             appStatus = false;
                             // Throwing here stops the run before CopyFilesAndAttributes, so
                             // nothing has been copied yet.
@@ -443,7 +443,7 @@ namespace dalviLio
                         // Otherwise it is a local destination
                         if (Directory.Exists(destination + item.Substring(sourceDirectory.Length)))
                         {
-                            applicationExitCode = 221;
+                            applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_DESTINATIONSUBDIREXISTS;
                             appStatus = false;
                             throw new Exception(String.Format("Destination sub-directory {0} allready exists! The directory was not created!", destination));
                         }
@@ -455,7 +455,7 @@ namespace dalviLio
                     {
                         if (destinationSFTP.Exists(target))
                         {
-                            applicationExitCode = 220;
+                            applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_DESTINATIONFILEEXISTS;
                             appStatus = false;
                             throw new Exception(String.Format("Destination file {0} allready exists! The file was not created!", destination));
                         }
@@ -467,7 +467,7 @@ namespace dalviLio
                         {
                             // Unlike the other branches this does not throw. The file is recorded
                             // as not copied and the loop goes on.
-                            applicationExitCode = 220;
+                            applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_DESTINATIONFILEEXISTS;
                             appStatus = false;
                             resultFileList.Add(new ResultListEntry(item, 10f));
                             resultFileList.Add(new ResultListEntry("Destination file already exists - the file was not copied!", 6f));
@@ -697,7 +697,7 @@ namespace dalviLio
                 if (args.Length < 2 || args.Length > 4)
                 {
                     // Set error code accordingly
-                    applicationExitCode = 212;
+                    applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_ARGSNUMBEROFARGUMENTS;
                     throw new Exception(@"Command requires two arguments; a source file and a destination directory. The third optinal parameter is ""-s"" indicating to include subdirectories. A filename for the documenting PDF/A can be added as a fourth parameter.");
                 }
 
@@ -705,7 +705,7 @@ namespace dalviLio
                 if (Directory.Exists(args[1]) == false)
                 {
                     // In the positional format the second argument must be an existing directory.
-                    applicationExitCode = 222;
+                    applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_DESTINATIONDIRNOTEXISTS;
                     throw new Exception("Destination directory does not appear to exist.");
                 }
 
@@ -713,7 +713,7 @@ namespace dalviLio
                 // Just in case it shall be compared against the proposed report filename.
                 if (File.Exists(args[1] + Path.DirectorySeparatorChar + Path.GetFileName(args[0])))
                 {
-                    applicationExitCode = 220;
+                    applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_DESTINATIONFILEEXISTS;
                     throw new Exception("Destination file already exists.");
                 }
 
@@ -728,7 +728,7 @@ namespace dalviLio
                     // always gets a valid value.
                     if (args[2].Substring(2) != "True" && args[2].Substring(2) != "False")
                     {
-                        applicationExitCode = 213;
+                        applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_SUBDIRARGNOTTRUEORFALSE;
                         throw new Exception("Third parameter must be either -sTrue or -sFalse.");
                     }
                     pa.bSubDirs = Boolean.Parse(args[2].Substring(2));
@@ -739,7 +739,7 @@ namespace dalviLio
                 {
                     if (File.Exists(args[3]))
                     {
-                        applicationExitCode = 240;
+                        applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_REPORTEXISTS;
                         throw new Exception("A file with the proposed PDF file name already exists.");
                     }
                     argsWritePDF = true;
@@ -751,7 +751,7 @@ namespace dalviLio
                 // Present help, error code set belows
                 if (args.Length == 0)
                 {
-                    applicationExitCode = 210;
+                    applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_NOARGS;
                     pa.bShowHelp = true;
                 }
 
@@ -771,14 +771,14 @@ namespace dalviLio
                 }
                 if (pa.bSubDirs == true && pa.b_1_0_SubDirs == true)
                 {
-                    applicationExitCode = 211;
+                    applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_SUBDIRARGTRUEANDFALSE;
                     throw new Exception("The argument -s can not be both true and false.");
                 }
 
                 // Check if the report (PDF) already exists
                 if (File.Exists(pa.sReportPath))
                 {
-                    applicationExitCode = 240;
+                    applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_REPORTEXISTS;
                     throw new Exception("A file with the proposed PDF file name already exists.");
                 }
 
@@ -788,7 +788,7 @@ namespace dalviLio
                     // A rename targets one file, so it cannot be combined with subdirectories.
                     if (pa.bSubDirs == true)
                     {
-                        applicationExitCode = 214;
+                        applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_SUBDIRARGNOTNOTALLOWEDWHENRENAME;
                         throw new Exception("Cannot copy subdirs when renaming file.");
                     }
                     pa.renameSituation = true;
