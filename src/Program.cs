@@ -70,8 +70,8 @@ namespace dalviLio
             try
             {
                 // The "u" format gives a sortable UTC stamp of the form yyyy-MM-dd HH:mm:ssZ.
-                resultSummaryList.Add(new ResultListEntry("DalviLio program started on (UTC): " + DateTime.UtcNow.ToString("u"), 10f));
-                resultSummaryList.Add(new ResultListEntry("User: " + Environment.UserDomainName + "\\" + Environment.UserName, 10f));
+                resultSummaryList.Add(new ResultListEntry("DalviLio program started on (UTC): " + DateTime.UtcNow.ToString("u"), Constants.FONTSIZE_STANDARD));
+                resultSummaryList.Add(new ResultListEntry("User: " + Environment.UserDomainName + "\\" + Environment.UserName, Constants.FONTSIZE_STANDARD));
 
                 // Fetch the needed arguments and validate contents
                 ManageArguments(arguments);
@@ -108,8 +108,8 @@ namespace dalviLio
                         // the hash is read from the local path.
                         string hash = Program.GetSHA512OneFile(pa.sSourcePath, sourceSFTP);
                         Console.WriteLine(hash);
-                        resultFileList.Add(new ResultListEntry(pa.sSourcePath, 10f));
-                        resultFileList.Add(new ResultListEntry(hash, 6f));
+                        resultFileList.Add(new ResultListEntry(pa.sSourcePath, Constants.FONTSIZE_STANDARD));
+                        resultFileList.Add(new ResultListEntry(hash, Constants.FONTSIZE_SMALL));
                     }
                     else
                     {
@@ -155,9 +155,9 @@ namespace dalviLio
                         }
                     }
                     // Don't even forget the report...
-                    resultSummaryList.Add(new ResultListEntry(String.Format("Result verified using SHA512 checksum algorithm: {0}", appStatus == true ? "OK" : "NOT OK"), 10f));
+                    resultSummaryList.Add(new ResultListEntry(String.Format("Result verified using SHA512 checksum algorithm: {0}", appStatus == true ? "OK" : "NOT OK"), Constants.FONTSIZE_STANDARD));
 
-                    resultSummaryList.Add(new ResultListEntry("DalviLio program terminated on (UTC): " + DateTime.UtcNow.ToString("u"), 10f));
+                    resultSummaryList.Add(new ResultListEntry("DalviLio program terminated on (UTC): " + DateTime.UtcNow.ToString("u"), Constants.FONTSIZE_STANDARD));
 
                     // sReportPath defaults to an empty string, so a PDF is produced only when a
                     // report path was given.
@@ -386,14 +386,14 @@ namespace dalviLio
                             // A mismatch adds five rows: source, source hash, destination,
                             // destination hash and the message. Hashes use the smaller 6 point
                             // size.
-                            resultFileList.Add(new ResultListEntry(file, 10f));
-                            resultFileList.Add(new ResultListEntry(hashSource, 6f));
+                            resultFileList.Add(new ResultListEntry(file, Constants.FONTSIZE_STANDARD));
+                            resultFileList.Add(new ResultListEntry(hashSource, Constants.FONTSIZE_SMALL));
                             if (pa.renameSituation)
-                                resultFileList.Add(new ResultListEntry(destination, 10f));
+                                resultFileList.Add(new ResultListEntry(destination, Constants.FONTSIZE_STANDARD));
                             else
-                                resultFileList.Add(new ResultListEntry(destination + file.Substring(sourcePath.Length), 10f));
-                            resultFileList.Add(new ResultListEntry(hashDestination, 6f));
-                            resultFileList.Add(new ResultListEntry("File SHA512 is NOT equivilant!", 10f));
+                                resultFileList.Add(new ResultListEntry(destination + file.Substring(sourcePath.Length), Constants.FONTSIZE_STANDARD));
+                            resultFileList.Add(new ResultListEntry(hashDestination, Constants.FONTSIZE_SMALL));
+                            resultFileList.Add(new ResultListEntry("File SHA512 is NOT equivilant!", Constants.FONTSIZE_STANDARD));
 
                             // Skips the success rows below so a failed file is not also listed as
                             // verified.
@@ -402,10 +402,10 @@ namespace dalviLio
 
                         // Update the resultFileList with new information.
                         // The hash follows its file, as the XML attachment reads the list in pairs.
-                        resultFileList.Add(new ResultListEntry(file, 10f));
-                        resultFileList.Add(new ResultListEntry(hashSource, 6f));
+                        resultFileList.Add(new ResultListEntry(file, Constants.FONTSIZE_STANDARD));
+                        resultFileList.Add(new ResultListEntry(hashSource, Constants.FONTSIZE_SMALL));
                         if (pa.renameSituation)
-                            resultFileList.Add(new ResultListEntry(destination, 10f));
+                            resultFileList.Add(new ResultListEntry(destination, Constants.FONTSIZE_STANDARD));
                     }
                 }
             }
@@ -469,8 +469,8 @@ namespace dalviLio
                             // as not copied and the loop goes on.
                             applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_DESTINATIONFILEEXISTS;
                             appStatus = false;
-                            resultFileList.Add(new ResultListEntry(item, 10f));
-                            resultFileList.Add(new ResultListEntry("Destination file already exists - the file was not copied!", 6f));
+                            resultFileList.Add(new ResultListEntry(item, Constants.FONTSIZE_STANDARD));
+                            resultFileList.Add(new ResultListEntry("Destination file already exists - the file was not copied!", Constants.FONTSIZE_SMALL));
                         }
                     }
                 }
@@ -503,8 +503,8 @@ namespace dalviLio
                 }
             }
 
-            resultSummaryList.Add(new ResultListEntry("Total number of files copied: " + filesCopied, 10f));
-            resultSummaryList.Add(new ResultListEntry("Total number of subdirectories copied: " + directoriesCopied, 10f));
+            resultSummaryList.Add(new ResultListEntry("Total number of files copied: " + filesCopied, Constants.FONTSIZE_STANDARD));
+            resultSummaryList.Add(new ResultListEntry("Total number of subdirectories copied: " + directoriesCopied, Constants.FONTSIZE_STANDARD));
         }
 
         /// <summary>
@@ -796,7 +796,7 @@ namespace dalviLio
             }
 
             // Recorded for both argument formats, just before returning.
-            resultSummaryList.Add(new ResultListEntry($"Command line: DalviLio {string.Join(" ", args)}", 10f));
+            resultSummaryList.Add(new ResultListEntry($"Command line: DalviLio {string.Join(" ", args)}", Constants.FONTSIZE_STANDARD));
         }
         /// <summary>
         /// Takes an options (a command line argument) argument and replaces the standard error message text for the application.

@@ -68,7 +68,7 @@ namespace dalviLio
                     Section s = document.Sections[0];
                     // The document unit is points, so 1.0 cm becomes 1.0 / 2.54 * 72 ≈ 28.35 pt
                     // and 1.5 cm becomes ≈ 42.52 pt.
-                    s.Margins.Top = ConvertDocuUnit2DocUnit(1.0f, DocumentUnit.Centimeter, document.Unit);
+                    s.Margins.Top = ConvertDocuUnit2DocUnit(Constants.PAGE_TOP_MARGIN, DocumentUnit.Centimeter, document.Unit);
                     s.Margins.Bottom = ConvertDocuUnit2DocUnit(1.5f, DocumentUnit.Centimeter, document.Unit);
                     s.Margins.Left = ConvertDocuUnit2DocUnit(1.5f, DocumentUnit.Centimeter, document.Unit);
                     s.Margins.Right = ConvertDocuUnit2DocUnit(1.5f, DocumentUnit.Centimeter, document.Unit);
@@ -85,7 +85,7 @@ namespace dalviLio
                     sdt = sd.Tables.Create(sdr.End, 1, 2, AutoFitBehaviorType.FixedColumnWidth);
                     // The same HeaderInfo feeds both the page header and the XML attachment, so
                     // both carry the same timestamp, version and tag.
-                    HeaderInfo h = new HeaderInfo() { MachineName = Environment.MachineName, UserDomain = Environment.UserDomainName, SystemDateTime = DateTime.Now, SystemVersion = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion, ReportTemplate = "1.2", Tag = pa.tag };
+                    HeaderInfo h = new HeaderInfo() { MachineName = Environment.MachineName, UserDomain = Environment.UserDomainName, SystemDateTime = DateTime.Now, SystemVersion = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion, ReportTemplate = Constants.DALVILIO_TEMPLATE_VERSION, Tag = pa.tag };
                     DocumentRange dr = sdt[0, 1].Range;
                     sd.InsertText(dr.Start, "System: " + h.UserDomain + "\\" + h.MachineName + "\n");
                     sd.InsertText(dr.Start, "System date: " + h.SystemDateTime.ToLocalTime().ToString("dd-MM-yyyy") + "\n");
@@ -196,7 +196,7 @@ namespace dalviLio
                             sdr = document.AppendText(rle.text + "\n");
                             // Entries flagged with size 6 use "Small P", which is defined with a 6
                             // pt font. Any other size falls back to Normal.
-                            if (rle.fontSize == 6)
+                            if (rle.fontSize == Constants.FONTSIZE_SMALL)
                                 document.BeginUpdateParagraphs(sdr).Style = document.ParagraphStyles["Small P"];
                             else
                                 document.BeginUpdateParagraphs(sdr).Style = document.ParagraphStyles["Normal"];
@@ -240,8 +240,8 @@ namespace dalviLio
                 sNormal.Parent = document.ParagraphStyles[0];
                 sNormal.LineSpacingType = ParagraphLineSpacing.Single;
                 sNormal.Alignment = ParagraphAlignment.Left;
-                sNormal.FontName = "Verdana";
-                sNormal.FontSize = 10;
+                sNormal.FontName = Constants.FONTFACE_STANDARD;
+                sNormal.FontSize = Constants.FONTSIZE_STANDARD;
                 document.ParagraphStyles.Add(sNormal);
                 document.EndUpdate();
             }
@@ -267,8 +267,8 @@ namespace dalviLio
                 csNormal.LinkedStyle = sH1;
                 csNormal.ForeColor = Color.Black;
                 csNormal.Strikeout = StrikeoutType.None;
-                csNormal.FontName = "Verdana";
-                csNormal.FontSize = 12;
+                csNormal.FontName = Constants.FONTFACE_BIG;
+                csNormal.FontSize = Constants.FONTSIZE_BIG;
                 sH1.Bold = true;
                 document.EndUpdate();
             }
@@ -283,8 +283,8 @@ namespace dalviLio
                 sSP.Parent = document.ParagraphStyles[0];
                 sSP.LineSpacingType = ParagraphLineSpacing.Single;
                 sSP.Alignment = ParagraphAlignment.Left;
-                sSP.FontName = "Verdana";
-                sSP.FontSize = 6;
+                sSP.FontName = Constants.FONTFACE_SMALL;
+                sSP.FontSize = Constants.FONTSIZE_SMALL;
                 document.ParagraphStyles.Add(sSP);
                 document.EndUpdate();
             }
