@@ -52,7 +52,7 @@ namespace dalviLio
         // Create sourceSFTP, destinationSFTP and reportSFTP sessions
         private static SftpClient sourceSFTP;
         private static SftpClient destinationSFTP;
-        private static SftpClient ReportSFTP;
+        private static SftpClient reportSFTP;
         // The license of the application
         public static SOCLicenseClassLibrary.License license;
 
@@ -164,8 +164,8 @@ namespace dalviLio
                     if (pa.sReportPath != "")
                     {
                         // Generate the PDF/A (or also the signed PDF/A)
-                        SOCPDF soCOPDF = new SOCPDF();
-                        soCOPDF.GeneratePDF(pa.sReportPath, resultSummaryList, resultDetailList, resultFileList, pa);
+                        SOCPDF socPDF = new SOCPDF();
+                        socPDF.GeneratePDF(pa.sReportPath, resultSummaryList, resultDetailList, resultFileList, pa);
                     }
                 }
 
@@ -264,8 +264,8 @@ namespace dalviLio
             {
                 List<AuthenticationMethod> methods = new List<AuthenticationMethod>();
                 methods.Add(new PasswordAuthenticationMethod(pa.reportSFTPUserName, pa.reportSFTPUserPW));
-                ReportSFTP = new SftpClient(new ConnectionInfo(pa.reportSFTPAddress, pa.reportSFTPPort, pa.reportSFTPUserName, methods.ToArray()));
-                ReportSFTP.Connect();
+                reportSFTP = new SftpClient(new ConnectionInfo(pa.reportSFTPAddress, pa.reportSFTPPort, pa.reportSFTPUserName, methods.ToArray()));
+                reportSFTP.Connect();
             }
         }
 
@@ -277,7 +277,7 @@ namespace dalviLio
             // Each client is created only when its flag is set, so the same flags guard the
             // disconnects to avoid touching a null client.
             if (pa.usesReportSFTP == true)
-                ReportSFTP.Disconnect();
+                reportSFTP.Disconnect();
 
             if (pa.usesDestinationSFTP == true)
                 destinationSFTP.Disconnect();
@@ -670,7 +670,7 @@ namespace dalviLio
             // when present.
             osArgsOptions.Add("h|?|help", "Display this help screen", v => pa.bShowHelp = v != null)
                 .Add("s|S|strue|sTrue|subdirs", "Include sub-directories", v => pa.bSubDirs = v != null)
-                .Add("sfalse|sFalse", "Do not include sub-directories", v => pa.b_1_0_SubDirs = v != null)
+                .Add("sfalse|sFalse", "Do not include sub-directories", v => pa.bNoSubDirs = v != null)
                 .Add("source=|src=", "Source file path", v => pa.sSourcePath = v)
                 .Add("destination=|destinationpath=|dest=", "Destination path", v => pa.sDestinationPath = v)
                 .Add("report=", "Report path", v => pa.sReportPath = v)
@@ -769,7 +769,7 @@ namespace dalviLio
                 {
                     ShowHelp(osArgsOptions);
                 }
-                if (pa.bSubDirs == true && pa.b_1_0_SubDirs == true)
+                if (pa.bSubDirs == true && pa.bNoSubDirs == true)
                 {
                     applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_SUBDIRARGTRUEANDFALSE;
                     throw new Exception("The argument -s can not be both true and false.");

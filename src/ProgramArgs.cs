@@ -11,7 +11,7 @@ namespace dalviLio
         /// </summary>
         public bool bShowHelp;
         public bool bSubDirs;
-        public bool b_1_0_SubDirs;
+        public bool bNoSubDirs;
         public bool bSHA512;
         public bool XML;
         public string sSourcePath = "";

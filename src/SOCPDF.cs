@@ -139,9 +139,9 @@ namespace dalviLio
                     // The same footer is built for both header/footer types so that the first page
                     // also shows the page count and QR code. A new QR bitmap is created on each
                     // pass.
-                    foreach (HeaderFooterType hidHeaderFooterType in new HeaderFooterType[] { HeaderFooterType.First, HeaderFooterType.Primary })
+                    foreach (HeaderFooterType headerFooterType in new HeaderFooterType[] { HeaderFooterType.First, HeaderFooterType.Primary })
                     {
-                        sd = s.BeginUpdateFooter(hidHeaderFooterType);
+                        sd = s.BeginUpdateFooter(headerFooterType);
                         sdr = sd.CreateRange(0, 0);
                         sdt = sd.Tables.Create(sdr.End, 1, 3, AutoFitBehaviorType.FixedColumnWidth);
                         dr = sdt[0, 1].Range;
