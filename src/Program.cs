@@ -113,11 +113,10 @@ namespace dalviLio
                     }
                     else
                     {
-                        sourcePath = pa.sSourcePath;
                         // Keeps only the directory part of the source pattern, e.g. C:\temp\*.*
                         // gives C:\temp. Its length is later cut from each listed path to get the
                         // part relative to the source.
-                        sourcePath = Path.GetDirectoryName(sourcePath);
+                        sourcePath = Path.GetDirectoryName(pa.sSourcePath);
                         string destinationPath = pa.sDestinationPath;
 
                         // Populate the filestocopy list with optional sub-directories
@@ -295,11 +294,10 @@ namespace dalviLio
         public static string GetSHA512OneFile(string sourcePath, SftpClient sftpClient = null)
         {
             // Temporary variables
-            string theString = "";
             // The result is "0x" followed by two hex digits per byte. For SHA512's 64 bytes that
             // is 130 characters in all.
             string hash = "0x";
-            Byte[] hashByteArray = null; ;
+            Byte[] hashByteArray = null;
 
             if (sftpClient != null)
             {
@@ -313,8 +311,6 @@ namespace dalviLio
                     {
                         hashByteArray = shaM.ComputeHash(ms.ToArray());
                     }
-
-                    theString = System.Text.Encoding.Default.GetString(hashByteArray);
                     ms.Close();
                 }
             }
@@ -327,8 +323,6 @@ namespace dalviLio
                     {
                         hashByteArray = shaM.ComputeHash(fs);
                     }
-
-                    theString = System.Text.Encoding.Default.GetString(hashByteArray);
                     fs.Close();
                 }
             }
@@ -361,52 +355,48 @@ namespace dalviLio
                 // no content to hash.
                 if (file.Substring(file.Length - 1) != Path.DirectorySeparatorChar.ToString())
                 {
-                    // Using SHA512
-                    using (SHA512 shaM = SHA512.Create())
+                    // SHA512 - Calculate checksum of source and destination
+                    hashSource = Program.GetSHA512OneFile(file, sourceSFTP);
+                    // Maps a source file into the destination by cutting the source directory
+                    // prefix, e.g. source C:\temp, file C:\temp\a.txt and destination C:\out
+                    // give C:\out\a.txt.
+                    if (!pa.renameSituation)
+                        hashDestination = Program.GetSHA512OneFile(destination + file.Substring(sourcePath.Length), destinationSFTP);
+                    else
+                        hashDestination = Program.GetSHA512OneFile(destination, destinationSFTP);
+
+                    // SHA512 - Compare checksums
+                    if (hashSource != hashDestination)
                     {
-                        // SHA512 - Calculate checksum of source and destination
-                        hashSource = Program.GetSHA512OneFile(file, sourceSFTP);
-                        // Maps a source file into the destination by cutting the source directory
-                        // prefix, e.g. source C:\temp, file C:\temp\a.txt and destination C:\out
-                        // give C:\out\a.txt.
-                        if (!pa.renameSituation)
-                            hashDestination = Program.GetSHA512OneFile(destination + file.Substring(sourcePath.Length), destinationSFTP);
-                        else
-                            hashDestination = Program.GetSHA512OneFile(destination, destinationSFTP);
-
-                        // SHA512 - Compare checksums
-                        if (hashSource != hashDestination)
-                        {
-                            // Update the resultFileList with new information.
-                            applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_SHA512NOTSAME;
-                            // A mismatch marks the run as failed but does not stop the loop, so
-                            // every remaining file is still verified.
-                            appStatus = false;
-
-                            // A mismatch adds five rows: source, source hash, destination,
-                            // destination hash and the message. Hashes use the smaller 6 point
-                            // size.
-                            resultFileList.Add(new ResultListEntry(file, Constants.FONTSIZE_STANDARD));
-                            resultFileList.Add(new ResultListEntry(hashSource, Constants.FONTSIZE_SMALL));
-                            if (pa.renameSituation)
-                                resultFileList.Add(new ResultListEntry(destination, Constants.FONTSIZE_STANDARD));
-                            else
-                                resultFileList.Add(new ResultListEntry(destination + file.Substring(sourcePath.Length), Constants.FONTSIZE_STANDARD));
-                            resultFileList.Add(new ResultListEntry(hashDestination, Constants.FONTSIZE_SMALL));
-                            resultFileList.Add(new ResultListEntry("File SHA512 is NOT equivilant!", Constants.FONTSIZE_STANDARD));
-
-                            // Skips the success rows below so a failed file is not also listed as
-                            // verified.
-                            continue;
-                        }
-
                         // Update the resultFileList with new information.
-                        // The hash follows its file, as the XML attachment reads the list in pairs.
+                        applicationExitCode = (byte)APPLICATION_EXIT_CODES.APPERROR_SHA512NOTSAME;
+                        // A mismatch marks the run as failed but does not stop the loop, so
+                        // every remaining file is still verified.
+                        appStatus = false;
+
+                        // A mismatch adds five rows: source, source hash, destination,
+                        // destination hash and the message. Hashes use the smaller 6 point
+                        // size.
                         resultFileList.Add(new ResultListEntry(file, Constants.FONTSIZE_STANDARD));
                         resultFileList.Add(new ResultListEntry(hashSource, Constants.FONTSIZE_SMALL));
                         if (pa.renameSituation)
                             resultFileList.Add(new ResultListEntry(destination, Constants.FONTSIZE_STANDARD));
+                        else
+                            resultFileList.Add(new ResultListEntry(destination + file.Substring(sourcePath.Length), Constants.FONTSIZE_STANDARD));
+                        resultFileList.Add(new ResultListEntry(hashDestination, Constants.FONTSIZE_SMALL));
+                        resultFileList.Add(new ResultListEntry("File SHA512 is NOT equivilant!", Constants.FONTSIZE_STANDARD));
+
+                        // Skips the success rows below so a failed file is not also listed as
+                        // verified.
+                        continue;
                     }
+
+                    // Update the resultFileList with new information.
+                    // The hash follows its file, as the XML attachment reads the list in pairs.
+                    resultFileList.Add(new ResultListEntry(file, Constants.FONTSIZE_STANDARD));
+                    resultFileList.Add(new ResultListEntry(hashSource, Constants.FONTSIZE_SMALL));
+                    if (pa.renameSituation)
+                        resultFileList.Add(new ResultListEntry(destination, Constants.FONTSIZE_STANDARD));
                 }
             }
         }
@@ -560,7 +550,6 @@ namespace dalviLio
             if (pa.usesSourceSFTP == true && pa.usesDestinationSFTP == false)
             {
                 // Source SFTP, Destination Local
-                int sourceLength = source.Length;
                 if (sourceFile.Substring(sourceFile.Length - 1) == Path.DirectorySeparatorChar.ToString())
                 {
                     // Creating a directory is not supported here
