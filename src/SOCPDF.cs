@@ -16,7 +16,6 @@ using System.Reflection;
 using System.Diagnostics;
 using DevExpress.BarCodes;
 using System.Net;
-using DevExpress.Pdf;
 using System.Security.Cryptography.X509Certificates;
 
 namespace dalviLio
@@ -52,7 +51,6 @@ namespace dalviLio
                     // Throws when the certificate file cannot be read or the password does not
                     // match. An empty pa.sign means the report is not signed.
                     X509Certificate2 certificate = new X509Certificate2(pa.sign, pa.signPW);
-                    PdfSignature signature = new PdfSignature(certificate);
                     pdfExportOptions.SignatureOptions.ContactInfo = "DalviLio";
                     pdfExportOptions.SignatureOptions.Reason = "DalviLio result";
                     pdfExportOptions.SignatureOptions.Location = "";
@@ -255,7 +253,7 @@ namespace dalviLio
                 sH1.Name = "Heading 1";
                 sH1.LineSpacingType = ParagraphLineSpacing.Single;
                 sH1.Alignment = ParagraphAlignment.Left;
-                sH1.SpacingBefore = ConvertDocuUnit2DocUnit(6.0f, DocumentUnit.Point, document.Unit); ;
+                sH1.SpacingBefore = ConvertDocuUnit2DocUnit(6.0f, DocumentUnit.Point, document.Unit);
                 sH1.SpacingAfter = ConvertDocuUnit2DocUnit(3.0f, DocumentUnit.Point, document.Unit);
                 sH1.KeepWithNext = true;
                 document.ParagraphStyles.Add(sH1);
@@ -315,8 +313,8 @@ namespace dalviLio
             barCode.Options.QRCode.ShowCodeText = false;
             // At 72 DPI one point equals one pixel, so ImageSize in points maps directly to
             // pixels.
-            barCode.DpiX = (float)72;
-            barCode.DpiY = (float)72;
+            barCode.DpiX = 72;
+            barCode.DpiY = 72;
             // AutoSize must be off, or ImageSize is not applied.
             barCode.AutoSize = false;
             barCode.ImageSize = new SizeF(XPointSize, YPointSize);

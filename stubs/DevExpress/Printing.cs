@@ -54,16 +54,3 @@ namespace DevExpress.XtraPrinting
         }
     }
 }
-
-namespace DevExpress.Pdf
-{
-    public class PdfSignature
-    {
-        public PdfSignature(X509Certificate2 certificate)
-        {
-            Certificate = certificate;
-        }
-
-        public X509Certificate2 Certificate { get; }
-    }
-}
